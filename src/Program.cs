@@ -50,13 +50,12 @@ namespace SerialPortConsole
                 }
                 if (selectUploadVersion.ToString().Trim() == "2")
                 {
-                    int dosyabosyukk = firmwareUploadTime * 1000;
-                    int speedmsec = (dosyabosyukk) / Math.Max(1, (dosyabayt.Length / byteUploadStep));
+                    int chunkDelayMsec = firmwareUploadTime * 1000 / Math.Max(1, dosyabayt.Length / byteUploadStep);
                     for (int i = 0; i < dosyabayt.Length; i += byteUploadStep)
                     {
                         int cs = Math.Min(byteUploadStep, dosyabayt.Length - i);
                         comSerial.Write(dosyabayt, i, cs);
-                        System.Threading.Thread.Sleep((speedmsec));
+                        System.Threading.Thread.Sleep(chunkDelayMsec);
                     }
                     System.Threading.Thread.Sleep(100);
                 }
