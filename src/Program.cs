@@ -6,7 +6,7 @@ namespace SerialPortConsole
 {
     class Program
     {
-        public static System.IO.Ports.SerialPort comSerial;
+        public static SerialPort comSerial;
         public static void Main(string[] args)
         {
             try {
@@ -34,7 +34,7 @@ namespace SerialPortConsole
                 try { portbaudrate = args[1].ToString(); }
                 catch { }
 
-                if (comSerial == null) { comSerial = new System.IO.Ports.SerialPort(portname.ToString(), Convert.ToInt32(portbaudrate.ToString()), System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One); }
+                if (comSerial == null) { comSerial = new SerialPort(portname, Convert.ToInt32(portbaudrate), Parity.None, 8, StopBits.One); }
                 if (!comSerial.IsOpen) { comSerial.Open(); System.Threading.Thread.Sleep(100); }
                 byte[] dosyabayt = System.IO.File.ReadAllBytes(Sfullfilename);
 
